@@ -46,6 +46,14 @@ namespace Verbot4Library
 		public bool Compile()
 		{
 			AssembleCode();
+			return CompileCode();
+		}
+
+		/// <summary>
+		/// Compiles Code as it stands, such as the code kept in a compiled knowledge base.
+		/// </summary>
+		public bool CompileCode()
+		{
 			CompilerParameters parameters = new CompilerParameters(new string[] { "System.dll" });
 			parameters.GenerateInMemory = true;
 			CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, Code);
