@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Verbot4Tests
 {
 	/// <summary>

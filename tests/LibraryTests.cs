@@ -19,6 +19,24 @@ namespace Verbot4Tests
 		}
 
 		/// <summary>
+		/// A file of the checkout, found from the test assembly's folder upwards.
+		/// </summary>
+		public static string RepoPath(string relative)
+		{
+			DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+			while (!File.Exists(Path.Combine(folder.FullName, "Verbot4.sln")))
+			{
+				folder = folder.Parent;
+			}
+			return Path.Combine(folder.FullName, relative);
+		}
+
+		public static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+		}
+
+		/// <summary>
 		/// An uncompressed SWF header whose frame is width x height pixels.
 		/// </summary>
 		public static byte[] Swf(int width, int height)

@@ -9,6 +9,7 @@ using System.Collections;
 using SpeechLib;
 
 using Ixlerex.General.Toolbox;
+using Ixlerex.Verbot4;
 
 using IxlerexCharacterStudioLibrary;
 

@@ -33,6 +33,28 @@ namespace JalriRex
 		/// </summary>
 		private System.ComponentModel.Container components = null;
 
+		public IxlerexCharacterControl()
+		{
+			InitializeComponent();
+
+			canvas = new IxlerexCharacterCanvas(true);
+			canvas.Dock = DockStyle.Fill;
+			canvas.OnClientResizeNeeded += new IxlerexCharacterCanvas.ClientResizeNeeded(Canvas_OnClientResizeNeeded);
+			canvas.OnDebugInfoSend += new IxlerexCharacterCanvas.DebugInfoSend(Canvas_OnDebugInfoSend);
+			canvas.OnInterruptSpeakThreadRequest += new IxlerexCharacterCanvas.InterruptSpeakThreadRequest(canvas_OnInterruptSpeakThreadRequest);
+			Controls.Add(canvas);
+
+			speakQueue = Queue.Synchronized(new Queue());
+
+			voice = new SpVoiceClass();
+			voice.Viseme += new _ISpeechVoiceEvents_VisemeEventHandler(voice_Viseme);
+			voice.Phoneme += new _ISpeechVoiceEvents_PhonemeEventHandler(voice_Phoneme);
+			voice.Bookmark += new _ISpeechVoiceEvents_BookmarkEventHandler(voice_Bookmark);
+			voice.EndStream += new _ISpeechVoiceEvents_EndStreamEventHandler(voice_EndStream);
+
+			StartSpeakThread();
+		}
+
 		public AnimationList AnimationList
 		{
 			get 
