@@ -235,6 +235,8 @@ namespace Ixlerex.Verbot4
 				characterControl.Dock = DockStyle.Fill;
                 
 				preferencesPopup = new PreferencesPopup(verbot4Engine);
+				msAgent.ClickEvent += new AxAgentObjects._AgentEvents_ClickEventHandler(msAgent_ClickEvent);
+				msAgent.DragComplete += new AxAgentObjects._AgentEvents_DragCompleteEventHandler(msAgent_DragComplete);
 
                 runProgramSecurityPopup = new RunProgramSecurityPopup();
 				progressBarPopup = new ProgressBarPopup();
@@ -674,6 +676,9 @@ namespace Ixlerex.Verbot4
 		[STAThreadAttribute()]
 		static void Main(string [] args) 
 		{
+			if (printUsageHelp(args))
+				return;
+
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			try 
 			{
@@ -2600,6 +2605,21 @@ namespace Ixlerex.Verbot4
 		private void autoReadClipboardMenuItem_Click(object sender, System.EventArgs e)
 		{
 			autoReadClipboardMenuItem.Checked = !autoReadClipboardMenuItem.Checked; 
+		}
+		#endregion
+
+		#region method:menuItemEnableSpeechRecognition_Click
+		private void menuItemEnableSpeechRecognition_Click(object sender, System.EventArgs e)
+		{
+			if (recoContext == null) {
+				recoContext = new SpeechLib.SpSharedRecoContext();
+				recoContext.Recognition += new SpeechLib._ISpeechRecoContextEvents_RecognitionEventHandler(recoContext_Recognition);
+				grammar = recoContext.CreateGrammar(0);
+				grammar.DictationLoad("", SpeechLib.SpeechLoadOption.SLOStatic);
+			}
+
+			menuItemEnableSpeechRecognition.Checked = !menuItemEnableSpeechRecognition.Checked;
+			grammar.DictationSetState(menuItemEnableSpeechRecognition.Checked ? SpeechLib.SpeechRuleState.SGDSActive : SpeechLib.SpeechRuleState.SGDSInactive);
 		}
 		#endregion
 
