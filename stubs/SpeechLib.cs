@@ -89,7 +89,8 @@ namespace SpeechLib
 		}
 
 		/// <summary>
-		/// espeak-ng's voices, or one default voice where it is not installed.
+		/// espeak-ng's voices, its default English first, or one default voice where it is not
+		/// installed.
 		/// </summary>
 		public ISpeechObjectTokens GetVoices(string RequiredAttributes, string OptionalAttributes)
 		{
@@ -102,7 +103,7 @@ namespace SpeechLib
 					string[] columns = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					if (columns.Length >= 5 && columns[0] != "Pty")
 					{
-						voices.Add(new SpObjectToken(columns[1], columns[3].Replace('_', ' ') + " (" + columns[1] + ")"));
+						voices.Insert(columns[4] == "gmw/en" ? 0 : voices.Count, new SpObjectToken(columns[1], columns[3].Replace('_', ' ') + " (" + columns[1] + ")"));
 					}
 				}
 				if (voices.Count == 0)

@@ -7,15 +7,15 @@ using System.Windows.Forms;
 namespace Verbot4Tests
 {
 	/// <summary>
-	/// Closes the message boxes that the code under test shows, keeping their texts.
+	/// Answers the modal dialogs that the code under test shows, keeping their texts.
 	/// </summary>
 	public static class Dialogs
 	{
-		public static string RunClosingMessageBoxes(Action action)
+		public static string RunAnswering(Action action, Action<Form> answer)
 		{
 			string texts = "";
 			bool done = false;
-			Thread closer = new Thread(() => {
+			Thread answerer = new Thread(() => {
 				while (!done)
 				{
 					Thread.Sleep(50);
@@ -23,7 +23,7 @@ namespace Verbot4Tests
 					{
 						foreach (Form form in Application.OpenForms)
 						{
-							if (form.GetType().Name.Contains("MessageBox"))
+							if (form.Modal && form.Visible)
 							{
 								form.BeginInvoke((MethodInvoker)delegate {
 									foreach (Control control in form.Controls)
@@ -31,9 +31,9 @@ namespace Verbot4Tests
 										texts += control.Text + "\n";
 									}
 									texts += form.Text + "\n";
-									form.Close();
+									answer(form);
 								});
-								Thread.Sleep(200);
+								Thread.Sleep(300);
 								break;
 							}
 						}
@@ -43,8 +43,8 @@ namespace Verbot4Tests
 					}
 				}
 			});
-			closer.IsBackground = true;
-			closer.Start();
+			answerer.IsBackground = true;
+			answerer.Start();
 			try
 			{
 				action();
@@ -52,9 +52,14 @@ namespace Verbot4Tests
 			finally
 			{
 				done = true;
-				closer.Join();
+				answerer.Join();
 			}
 			return texts;
+		}
+
+		public static string RunClosingMessageBoxes(Action action)
+		{
+			return RunAnswering(action, form => form.Close());
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Verbot4GUILibrary
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
-			StartPosition = FormStartPosition.CenterParent;
+			StartPosition = FormStartPosition.CenterScreen;
 			messageLabel.SetBounds(8, 8, 404, 40);
 			detailsTextBox.SetBounds(8, 52, 404, 140);
 			detailsTextBox.Multiline = true;
@@ -69,7 +69,7 @@ namespace Verbot4GUILibrary
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
-			StartPosition = FormStartPosition.CenterParent;
+			StartPosition = FormStartPosition.CenterScreen;
 			Label messageLabel = new Label();
 			messageLabel.SetBounds(8, 8, 304, 72);
 			messageLabel.Text = message;

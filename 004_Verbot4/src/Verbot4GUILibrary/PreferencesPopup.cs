@@ -82,7 +82,7 @@ namespace Verbot4GUILibrary
 			MaximizeBox = false;
 			MinimizeBox = false;
 			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			StartPosition = FormStartPosition.CenterScreen;
 			msAgent = new AxAgentObjects.AxAgent();
 			((System.ComponentModel.ISupportInitialize)(msAgent)).BeginInit();
 			msAgent.ContainingControl = this;
@@ -119,10 +119,10 @@ namespace Verbot4GUILibrary
 			skinButton.Text = "Browse...";
 			skinButton.Click += new EventHandler(skinButton_Click);
 			addRow("Boredom (minutes):", 300);
-			boredomUpDown.SetBounds(120, 298, 80, 20);
+			boredomUpDown.SetBounds(160, 298, 80, 20);
 			boredomUpDown.Maximum = 1440;
 			addRow("Autoenter (seconds):", 326);
-			autoenterUpDown.SetBounds(120, 324, 80, 20);
+			autoenterUpDown.SetBounds(160, 324, 80, 20);
 			autoenterUpDown.Maximum = 3600;
 			addRow("Schedule file:", 354);
 			scheduleTextBox.SetBounds(120, 352, 250, 20);
