@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Resources;
 
 using Ixlerex.Verbot4;
+using Verbot4Library;
 
 namespace Ixlerex.Verbot4
 {

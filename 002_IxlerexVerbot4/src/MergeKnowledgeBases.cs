@@ -9,7 +9,8 @@ namespace Ixlerex.Verbot4
 	using System.Data;
 	using System.Windows.Forms;
 	using System.Collections;
-	using Ixlerex.Verbot4.GUILibrary;
+	using Verbot4Library;
+	using Rule = Verbot4Library.Rule;
 
 
 	public class MergeKnowledgeBasesPopup : System.Windows.Forms.Form

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Forms;
 
 using Ixlerex.Verbot4;
+using Verbot4Library;
 
 using SpeechLib;
 
@@ -154,7 +155,7 @@ namespace Ixlerex.Verbot4
 			// would be in the standarrd window's system32 directory but they
 			// are not (in win2000).
 			// Instead they are in \winnt\msagent\chars\
-			agentDefaultPath = new DirectoryInfo(System.Environment.SystemDirectory).Parent.FullName + "\\msagent\\chars\\";
+			agentDefaultPath = (System.Environment.SystemDirectory == "" ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) : new DirectoryInfo(System.Environment.SystemDirectory).Parent.FullName) + "\\msagent\\chars\\";
 
 			// The path ends in a separator, e.g. "...\Documents\Verbot4\", so names like
 			// "ttsmodes.xml" and "IxlerexCharacters" are appended directly.

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms; 
 using Ixlerex.Verbot4; 
+using Verbot4Library;
 using AgentObjects; 
 
 namespace Ixlerex.Verbot4 { 
@@ -107,7 +108,7 @@ namespace Ixlerex.Verbot4 {
 			InitializeComponent(); 
  
 			// Initialize MSAgent Variables 
-			agentDefaultPath = new System.IO.DirectoryInfo(Environment.SystemDirectory).Parent.FullName + "\\msagent\\chars\\"; 
+			agentDefaultPath = (Environment.SystemDirectory == "" ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar) : new System.IO.DirectoryInfo(Environment.SystemDirectory).Parent.FullName) + "\\msagent\\chars\\"; 
 			// Preferences live under the user's application data folder in a "Verbot4" subfolder.
 			// A missing or unreadable file leaves LoadXML returning null, and defaults are used.
 			verbotDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + System.IO.Path.DirectorySeparatorChar + dataDirName + System.IO.Path.DirectorySeparatorChar; 
