@@ -84,6 +84,11 @@ namespace Verbot4Tests
 			{
 				kb.Rules.Add(EngineTests.MakeRule("r" + i, inputsAndOutputs[i], inputsAndOutputs[i + 1]));
 			}
+			return saveCkb(name, kb);
+		}
+
+		private static string saveCkb(string name, KnowledgeBase kb)
+		{
 			KnowledgeBaseItem kbItem = new KnowledgeBaseItem { Fullpath = dataPath, Filename = name };
 			new XMLToolbox(typeof(CompiledKnowledgeBase)).SaveXML(new Verbot4Engine().AddKnowledgeBase(kb, kbItem), dataPath + name);
 			return dataPath + name;
@@ -160,8 +165,7 @@ namespace Verbot4Tests
 			Rule rule = EngineTests.MakeRule("1", "start it");
 			rule.Outputs.Add(new Output { Text = "Starting.", Cmd = "true" });
 			kb.Rules.Add(rule);
-			KnowledgeBaseItem kbItem = new KnowledgeBaseItem { Fullpath = dataPath, Filename = "Run.ckb" };
-			new XMLToolbox(typeof(CompiledKnowledgeBase)).SaveXML(new Verbot4Engine().AddKnowledgeBase(kb, kbItem), dataPath + "Run.ckb");
+			saveCkb("Run.ckb", kb);
 			MainForm player = StartPlayer(dataPath + "Run.ckb");
 
 			string asked = Dialogs.RunAnswering(() => Say(player, "start it"), form => {
@@ -182,8 +186,7 @@ namespace Verbot4Tests
 			Rule rule = EngineTests.MakeRule("1", "secret");
 			rule.Outputs.Add(new Output { Text = "Only with code.", Condition = "1 + 1 == 2" });
 			kb.Rules.Add(rule);
-			KnowledgeBaseItem kbItem = new KnowledgeBaseItem { Fullpath = dataPath, Filename = "Code.ckb" };
-			new XMLToolbox(typeof(CompiledKnowledgeBase)).SaveXML(new Verbot4Engine().AddKnowledgeBase(kb, kbItem), dataPath + "Code.ckb");
+			saveCkb("Code.ckb", kb);
 
 			MainForm player = null;
 			string asked = Dialogs.RunAnswering(() => player = StartPlayer(dataPath + "Code.ckb"), form => form.DialogResult = DialogResult.Yes);
