@@ -26,7 +26,6 @@ namespace AgentObjects
 	public class IAgentCtlCharacter
 	{
 		public string Name;
-		public string FilePath;
 		public bool Visible;
 		public short Left;
 		public short Top;
@@ -37,10 +36,9 @@ namespace AgentObjects
 		public string TTSModeID = "";
 		public IAgentCtlBalloon Balloon = new IAgentCtlBalloon();
 
-		public IAgentCtlCharacter(string name, string filePath)
+		public IAgentCtlCharacter(string name)
 		{
 			Name = name;
-			FilePath = filePath;
 		}
 
 		private object say(string what)
@@ -90,7 +88,7 @@ namespace AgentObjects
 			{
 				throw new FileNotFoundException("No agent character file: " + path, path);
 			}
-			characters[CharacterID] = new IAgentCtlCharacter(CharacterID, path);
+			characters[CharacterID] = new IAgentCtlCharacter(CharacterID);
 			return null;
 		}
 
@@ -105,20 +103,10 @@ namespace AxAgentObjects
 {
 	public class _AgentEvents_ClickEvent
 	{
-		public string characterID;
-		public short button;
-		public short shift;
-		public short x;
-		public short y;
 	}
 
 	public class _AgentEvents_DragCompleteEvent
 	{
-		public string characterID;
-		public short button;
-		public short shift;
-		public short x;
-		public short y;
 	}
 
 	public delegate void _AgentEvents_ClickEventHandler(object sender, _AgentEvents_ClickEvent e);

@@ -79,7 +79,7 @@ namespace SpeechLib
 		/// <summary>
 		/// Milliseconds each letter is shown for while speaking.
 		/// </summary>
-		public int LetterDuration = 60;
+		private const int LetterDuration = 60;
 		private static ArrayList voices;
 		private int streamNumber = 0;
 

@@ -26,7 +26,6 @@ namespace Verbot4GUILibrary
 		public bool AgentChanged;
 		public bool AgentTTSModeChanged;
 
-		private Verbot4Engine verbot4Engine;
 		private string verbotDataPath;
 		private string prefsPath;
 		private XMLToolbox prefsXMLToolbox = new XMLToolbox(typeof(Verbot4Preferences));
@@ -51,14 +50,9 @@ namespace Verbot4GUILibrary
 		private OpenFileDialog openFileDialog = new OpenFileDialog();
 
 		public PreferencesPopup(Verbot4Engine verbot4Engine) {
-			this.verbot4Engine = verbot4Engine;
 			verbotDataPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "Verbot4" + Path.DirectorySeparatorChar;
 			verbotIxlerexCharacterPath = verbotDataPath + "IxlerexCharacters" + Path.DirectorySeparatorChar;
-			if (Environment.SystemDirectory != "") {
-				agentDefaultPath = new DirectoryInfo(Environment.SystemDirectory).Parent.FullName + "\\msagent\\chars\\";
-			} else {
-				agentDefaultPath = AppDomain.CurrentDomain.BaseDirectory + "msagent" + Path.DirectorySeparatorChar + "chars" + Path.DirectorySeparatorChar;
-			}
+			agentDefaultPath = (Environment.SystemDirectory == "" ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) : new DirectoryInfo(Environment.SystemDirectory).Parent.FullName) + "\\msagent\\chars\\";
 			prefsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Path.DirectorySeparatorChar + "Verbot4" + Path.DirectorySeparatorChar + "v4prefs.xml";
 
 			V4Prefs = (Verbot4Preferences)prefsXMLToolbox.LoadXML(prefsPath);
@@ -231,11 +225,15 @@ namespace Verbot4GUILibrary
 			}
 		}
 
-		private void fillControls() {
+		private void fillKnowledgeBases() {
 			kbListBox.Items.Clear();
 			foreach (KnowledgeBaseItem item in V4Prefs.KnowledgeBases) {
 				kbListBox.Items.Add(item.Fullpath + item.Filename, item.Used);
 			}
+		}
+
+		private void fillControls() {
+			fillKnowledgeBases();
 			characterRadioButton.Checked = V4Prefs.UseIxlerexCharacter;
 			agentRadioButton.Checked = !V4Prefs.UseIxlerexCharacter;
 			fillFiles(characterComboBox, verbotIxlerexCharacterPath, "*.ccs", V4Prefs.CharacterFile);
@@ -318,10 +316,7 @@ namespace Verbot4GUILibrary
 			openFileDialog.InitialDirectory = verbotDataPath;
 			if (openFileDialog.ShowDialog(this) == DialogResult.OK) {
 				AddKnowledgeBase(openFileDialog.FileName);
-				kbListBox.Items.Clear();
-				foreach (KnowledgeBaseItem item in V4Prefs.KnowledgeBases) {
-					kbListBox.Items.Add(item.Fullpath + item.Filename, item.Used);
-				}
+				fillKnowledgeBases();
 			}
 		}
 
