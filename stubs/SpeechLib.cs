@@ -82,6 +82,10 @@ namespace SpeechLib
 		private const int LetterDuration = 60;
 		private static ArrayList voices;
 		private int streamNumber = 0;
+		/// <summary>
+		/// The thread speaking the last text given; the next one waits for it.
+		/// </summary>
+		private Thread lastSpeaker;
 
 		public SpVoice()
 		{
@@ -116,10 +120,17 @@ namespace SpeechLib
 
 		public int Speak(string Text, SpeechVoiceSpeakFlags Flags)
 		{
-			int stream = Interlocked.Increment(ref streamNumber);
-			Thread speaker = new Thread(delegate() { speak(Text, stream); });
-			speaker.IsBackground = true;
-			speaker.Start();
+			int stream;
+			Thread speaker;
+			lock (this)
+			{
+				stream = ++streamNumber;
+				Thread previous = lastSpeaker;
+				speaker = new Thread(delegate() { if (previous != null) previous.Join(); speak(Text, stream); });
+				lastSpeaker = speaker;
+				speaker.IsBackground = true;
+				speaker.Start();
+			}
 			if ((Flags & SpeechVoiceSpeakFlags.SVSFlagsAsync) == 0)
 			{
 				speaker.Join();
@@ -271,10 +282,14 @@ namespace SpeechLib
 		}
 	}
 
+	/// <summary>
+	/// Raises its events on the thread that made it, through that thread's SynchronizationContext.
+	/// </summary>
 	public class SpSharedRecoContext
 	{
 		public event _ISpeechRecoContextEvents_RecognitionEventHandler Recognition;
 		private int streamNumber = 0;
+		private SynchronizationContext owner = SynchronizationContext.Current ?? new SynchronizationContext();
 
 		public ISpeechRecoGrammar CreateGrammar(object GrammarId)
 		{
@@ -283,10 +298,12 @@ namespace SpeechLib
 
 		internal void RaiseRecognition(ISpeechRecoResult result)
 		{
-			if (Recognition != null)
-			{
-				Recognition(++streamNumber, 0, SpeechRecognitionType.SRTStandard, result);
-			}
+			owner.Post(delegate {
+				if (Recognition != null)
+				{
+					Recognition(++streamNumber, 0, SpeechRecognitionType.SRTStandard, result);
+				}
+			}, null);
 		}
 	}
 }

@@ -29,24 +29,44 @@ namespace Verbot4Tests
 			Assert.Equal(new[] { "Greet", "Rest" }, new[] { control.AnimationList[0].Name, control.AnimationList[1].Name });
 		}
 
-		[Fact]
-		public void SpeakingSetsVisemesAndEnds()
+		/// <summary>
+		/// Queues the texts and returns how long the face spoke, from the first viseme shown to the
+		/// last time it was speaking, adding the visemes it showed to seen.
+		/// </summary>
+		private static TimeSpan speak(IxlerexCharacterControl control, ArrayList seen, params string[] texts)
 		{
-			IxlerexCharacterControl control = loadShippedFace();
 			IxlerexCharacterCanvas canvas = (IxlerexCharacterCanvas)LibraryTests.Field(control, "canvas");
-			ArrayList seen = new ArrayList();
-			control.SpeakText("Hello, Bob.");
-			DateTime until = DateTime.Now.AddSeconds(10);
-			while (DateTime.Now < until && (seen.Count == 0 || canvas.IsSpeaking()))
+			foreach (string text in texts)
 			{
-				if (canvas.IsSpeaking() && !seen.Contains(shownViseme(control)))
+				control.SpeakText(text);
+			}
+			DateTime first = DateTime.MinValue, last = DateTime.MinValue, until = DateTime.Now.AddSeconds(15);
+			while (DateTime.Now < until && (first == DateTime.MinValue || DateTime.Now - last < TimeSpan.FromMilliseconds(500)))
+			{
+				if (canvas.IsSpeaking())
 				{
-					seen.Add(shownViseme(control));
+					last = DateTime.Now;
+					first = first == DateTime.MinValue ? last : first;
+					if (!seen.Contains(shownViseme(control)))
+					{
+						seen.Add(shownViseme(control));
+					}
 				}
 				Thread.Sleep(5);
 			}
 			Assert.False(canvas.IsSpeaking());
+			return last - first;
+		}
+
+		[Fact]
+		public void SpeakingSetsVisemesAndEndsAfterTheLastQueuedText()
+		{
+			IxlerexCharacterControl control = loadShippedFace();
+			ArrayList seen = new ArrayList();
+			TimeSpan once = speak(control, seen, "Hello, Bob.");
 			Assert.True(seen.Count >= 3);
+			TimeSpan twice = speak(control, seen, "Hello, Bob.", "Hello, Bob.");
+			Assert.True(twice.TotalMilliseconds > 1.5 * once.TotalMilliseconds, once + " then " + twice);
 		}
 
 		[Fact]
@@ -62,6 +82,17 @@ namespace Verbot4Tests
 				Thread.Sleep(20);
 			}
 			Assert.Equal(2, started);
+		}
+
+		[Fact]
+		public void AnimationWithoutACharacterIsSkipped()
+		{
+			IxlerexCharacterControl control = new IxlerexCharacterControl();
+			object canvas = LibraryTests.Field(control, "canvas");
+			control.PlayAnimation("Greet");
+			Thread.Sleep(500);
+			Assert.Empty((Queue)LibraryTests.Field(canvas, "animationQueue"));
+			Assert.True(((Thread)LibraryTests.Field(canvas, "animationThread")).IsAlive);
 		}
 
 		[Fact]

@@ -254,13 +254,17 @@ namespace Verbot4Tests
 		{
 			Console.SetIn(new StringReader("what is my name\n"));
 			MainForm player = StartPlayer();
+			System.Threading.Thread heardOn = null;
+			input(player).TextChanged += (sender, e) => heardOn = System.Threading.Thread.CurrentThread;
 			Call(player, "menuItemEnableSpeechRecognition_Click", player, EventArgs.Empty);
 			DateTime until = DateTime.Now.AddSeconds(5);
 			while (input(player).Text == "" && DateTime.Now < until)
 			{
+				Application.DoEvents();
 				System.Threading.Thread.Sleep(20);
 			}
 			Assert.Equal("what is my name ", input(player).Text);
+			Assert.Same(System.Threading.Thread.CurrentThread, heardOn);
 			Call(player, "menuItemEnableSpeechRecognition_Click", player, EventArgs.Empty);
 			Assert.False(((MenuItem)LibraryTests.Field(player, "menuItemEnableSpeechRecognition")).Checked);
 			player.Close();

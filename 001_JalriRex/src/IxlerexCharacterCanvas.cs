@@ -100,6 +100,7 @@ namespace JalriRex
 			XmlToolbox = new XMLToolbox(typeof(Character), types);           
 
 			faceVisemeGroupImageIndex = new Hashtable();
+			faceAnimationIndex = new Hashtable();
 
 			this.AnimationEnabled = bAnimationEnabled;
 
