@@ -164,6 +164,11 @@ namespace Verbot4Tests
 			string path = TempFile("unregistered.vcm");
 			File.Delete(path);
 			Assert.False(regCodeToolbox.ValidateRegistrationCodeAgainstServer());
+			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Ixlerex\Verbot"))
+			{
+				key.SetValue("RegistrationCode", "ABCDE-FGHIJ-KLMNO-12345");
+			}
+			Assert.False(regCodeToolbox.RegistrationCodeChecksumPassed());
 			bool saved = true;
 			string shown = Dialogs.RunClosingMessageBoxes(() => saved = regCodeToolbox.SaveXMLWithRegCodeCheck(new CodeModule(), path));
 			Assert.False(saved);

@@ -127,6 +127,21 @@ namespace Verbot4Tests
 		}
 
 		[Fact]
+		public void OptionsKeepTypedNumbers()
+		{
+			MainForm player = StartPlayer();
+			Dialogs.RunAnswering(() => Call(player, "optionsMenuItem_Click", player, EventArgs.Empty), form => {
+				((NumericUpDown)LibraryTests.Field(form, "autoenterUpDown")).Text = "2";
+				((NumericUpDown)LibraryTests.Field(form, "boredomUpDown")).Text = "5000";
+				((Button)LibraryTests.Field(form, "okButton")).PerformClick();
+			});
+			Verbot4Preferences saved = (Verbot4Preferences)new XMLToolbox(typeof(Verbot4Preferences)).LoadXML(prefsPath);
+			Assert.Equal(new[] { 2, 1440 }, new[] { saved.AutoenterTime, saved.BoredomResponseTime });
+			Assert.Equal(2000, ((Timer)LibraryTests.Field(player, "autoenterTimer")).Interval);
+			player.Close();
+		}
+
+		[Fact]
 		public void UnregisteredPlayerRefusesVkbAndLogsNothing()
 		{
 			File.WriteAllText(dataPath + "Plain.vkb", "<KnowledgeBase />");
@@ -146,6 +161,7 @@ namespace Verbot4Tests
 			File.WriteAllText(dataPath + "story.txt", "Once upon a time.\nThe end.");
 			MakeCkb("Print.ckb", "print it", "Story: <print story.txt>", "help", "Try <link a joke#tell me a joke> or <link this#print it>.");
 			MainForm player = StartPlayer(dataPath + "story.txt", dataPath + "Print.ckb");
+			Assert.StartsWith("Once upon a time.", output(player).Text);
 			Assert.Equal("Story: Once upon a time.\r\nThe end.", Say(player, "print it").Replace("\n", "\r\n").Replace("\r\r", "\r"));
 
 			string text = Say(player, "help");

@@ -300,8 +300,8 @@ namespace Verbot4GUILibrary
 			V4Prefs.AgentTTSMode = ttsMode;
 
 			SkinChanged = V4Prefs.SkinPath != skinTextBox.Text.Trim();
-			V4Prefs.BoredomResponseTime = (int)boredomUpDown.Value;
-			V4Prefs.AutoenterTime = (int)autoenterUpDown.Value;
+			V4Prefs.BoredomResponseTime = typedNumber(boredomUpDown);
+			V4Prefs.AutoenterTime = typedNumber(autoenterUpDown);
 			V4Prefs.ScheduleFilePath = scheduleTextBox.Text.Trim();
 			if (SkinChanged) {
 				UpdateSkinFile(skinTextBox.Text.Trim());
@@ -309,6 +309,18 @@ namespace Verbot4GUILibrary
 				SavePreferences();
 			}
 			DialogResult = DialogResult.OK;
+		}
+
+		/// <summary>
+		/// The number typed into the box, within its Minimum and Maximum: Mono takes typed text into
+		/// Value only on Enter or the arrows.
+		/// </summary>
+		private static int typedNumber(NumericUpDown upDown) {
+			decimal typed;
+			if (decimal.TryParse(upDown.Text, out typed)) {
+				upDown.Value = Math.Max(upDown.Minimum, Math.Min(typed, upDown.Maximum));
+			}
+			return (int)upDown.Value;
 		}
 
 		private void addKBButton_Click(object sender, EventArgs e) {

@@ -6,13 +6,14 @@ using Microsoft.Win32;
 namespace Verbot4Library
 {
 	/// <summary>
-	/// The licence check. The registration code ("AAAAA-BBBBB-CCCCC-SSSSS", SSSSS the checksum of
-	/// the rest) is kept under HKCU\Software\Ixlerex\Verbot. Unregistered copies save no files.
+	/// The licence check. The registration code is kept under HKCU\Software\Ixlerex\Verbot and
+	/// counts only when the licence server accepts it. Unregistered copies save no files.
 	/// </summary>
 	public class RegCodeToolbox
 	{
 		private XMLToolbox xmlToolbox;
-		private bool refusedByServer = false;
+		private string askedCode;
+		private bool accepted;
 
 		public RegCodeToolbox(XMLToolbox xmlToolbox)
 		{
@@ -34,31 +35,22 @@ namespace Verbot4Library
 			}
 		}
 
+		/// <summary>
+		/// Whether the licence server accepts the stored code; it is asked once for each code.
+		/// </summary>
 		public bool RegistrationCodeChecksumPassed()
 		{
-			string code = registrationCode().Trim().ToUpper();
-			if (refusedByServer || code.Length != 23)
+			string code = registrationCode().Trim();
+			if (code != askedCode)
 			{
-				return false;
+				askedCode = code;
+				accepted = code != "" && Ixlerex.Licensing.RegistrationServer.Validate(code);
 			}
-			int sum = 0;
-			for (int i = 0; i < 17; i++)
-			{
-				sum = (sum * 31 + code[i] * (i + 7)) % 100000;
-			}
-			return code.Substring(17, 1) == "-" && code.Substring(18) == sum.ToString("D5");
+			return accepted;
 		}
 
-		/// <summary>
-		/// Asks the licence server about the stored code; a refused code counts as no code.
-		/// </summary>
 		public bool ValidateRegistrationCodeAgainstServer()
 		{
-			string code = registrationCode();
-			if (code != "" && !Ixlerex.Licensing.RegistrationServer.Validate(code))
-			{
-				refusedByServer = true;
-			}
 			return RegistrationCodeChecksumPassed();
 		}
 

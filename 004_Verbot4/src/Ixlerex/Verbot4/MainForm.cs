@@ -1955,8 +1955,6 @@ namespace Ixlerex.Verbot4
 						kbsUpdated = true;
 
 						preferencesPopup.AddKnowledgeBase(tmpArg);
-					} else if (extension == ".txt") {
-						outputTextBox.Text = TextToolbox.AddCarriageReturns(loadTextFile(tmpArg));
 					}
 				}
 
@@ -1974,6 +1972,8 @@ namespace Ixlerex.Verbot4
 				foreach (string input in args) {
 					if (input.StartsWith(startString)) {
 						getReply(input.Substring(startString.Length));
+					} else if (TextToolbox.GetFileExtension(input) == ".txt") {
+						outputTextBox.Text = TextToolbox.AddCarriageReturns(loadTextFile(input));
 					}
 				}
 			};
