@@ -97,7 +97,7 @@ namespace Verbot4Tests
 		}
 
 		[Fact]
-		public void ReplacementGridsSpeakAndCopyBackWithoutBlankRows()
+		public void ReplacementGridsSpeakDeleteAndCopyBackWithoutBlankRows()
 		{
 			string prefsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/Verbot4/";
 			Directory.CreateDirectory(prefsFolder);
@@ -105,6 +105,7 @@ namespace Verbot4Tests
 			ReplacementProfile profile = new ReplacementProfile();
 			profile.Replacements.Add(new Replacement { TextToFind = "lol", TextForAgent = "ha ha", TextForOutput = "LOL" });
 			profile.Replacements.Add(new Replacement { TextToFind = "brb", TextForAgent = "be right back", TextForOutput = "brb" });
+			profile.InputReplacements.Add(new InputReplacement { TextToFind = "u", TextToInput = "you" });
 			string path = LibraryTests.TempFile("laugh.vrp");
 			new XMLToolbox(typeof(ReplacementProfile)).SaveXML(profile, path);
 
@@ -126,6 +127,13 @@ namespace Verbot4Tests
 			ReplacementProfile copied = (ReplacementProfile)LibraryTests.Field(popup, "replacementProfile");
 			Assert.Equal(2, copied.Replacements.Count);
 			Assert.True(copied.Changed);
+
+			DataTable inputTable = (DataTable)LibraryTests.Field(popup, "inputRPDataTable");
+			int rows = table.Rows.Count, inputRows = inputTable.Rows.Count;
+			grid.Focus();
+			call(popup, "rpDataGrid_Leave", popup, EventArgs.Empty);
+			Dialogs.RunAnswering(() => call(popup, "deleteRowButton_Click", popup, EventArgs.Empty), form => form.DialogResult = DialogResult.Yes);
+			Assert.Equal(new object[] { rows - 1, "lol", "", inputRows }, new object[] { table.Rows.Count, table.Rows[0][0], table.Rows[1][0].ToString(), inputTable.Rows.Count });
 			popup.Dispose();
 		}
 	}

@@ -27,7 +27,13 @@ namespace EditorExample
 					Application.Run(codeModulePopup);
 					break;
 				case "merge":
-					KnowledgeBase kbDest = (KnowledgeBase)new XMLToolbox(typeof(KnowledgeBase)).LoadXML(file);
+					XMLToolbox kbXMLToolbox = new XMLToolbox(typeof(KnowledgeBase));
+					kbXMLToolbox.OnXmlLoadError += (e, path) => Console.WriteLine("Could not load the destination knowledge base " + path + ": " + e.Message);
+					KnowledgeBase kbDest = (KnowledgeBase)kbXMLToolbox.LoadXML(file);
+					if (kbDest == null)
+					{
+						break;
+					}
 					MergeKnowledgeBasesPopup mergePopup = new MergeKnowledgeBasesPopup(kbDest);
 					if (mergePopup.ShowDialog() == DialogResult.OK)
 					{

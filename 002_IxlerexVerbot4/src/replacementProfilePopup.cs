@@ -582,9 +582,11 @@ namespace Ixlerex.Verbot4 {
 		/// <summary>
 		/// Discards the current profile and builds a new one from the grid rows, so the grids are
 		/// the only source of truth once edited. Empty cells hold DBNull, whose ToString() gives
-		/// "", and rows with an empty find text are dropped.
+		/// "", and rows with an empty find text are dropped. AcceptChanges can move the focus to the
+		/// other grid, so the grid last focused is kept for the delete button.
 		/// </summary>
 		private void saveDataGrid() { 
+			Control focused = controlLastFocused;
 			replacementProfile = new ReplacementProfile(); 
  
 			rpDataTable.AcceptChanges(); 
@@ -607,6 +609,7 @@ namespace Ixlerex.Verbot4 {
 					replacementProfile.InputReplacements.Add(inputReplacement); 
 				} 
 			} 
+			controlLastFocused = focused;
 
 			// The profile is marked changed even when this runs as part of a save.
 			// saveReplacementProfile clears the flag again afterwards.
