@@ -216,12 +216,14 @@ namespace Verbot4Tests
 		{
 			Verbot4Skin skin = new Verbot4Skin { WindowWidth = 300, WindowHeight = 400, AllowWindowResize = false, AppBackgroundColor = "#336633", CharacterFile = "Plain.ccs" };
 			new XMLToolbox(typeof(Verbot4Skin)).SaveXML(skin, dataPath + "Green.vsk");
-			MakeCkb("Commands.ckb", "learn it", "<learn #name: pet #input: my pet is a cat #output: Cats are nice.>Learned.", "skin it", "<load Green.vsk>Green.", "say other", "<send other>", "other", "Sent.", "quit", "Bye. <quit>");
+			MakeCkb("Commands.ckb", "learn it", "<learn #name: pet #input: my pet is a cat #output: Cats are nice.><learn #file: ../Outside.vkb #name: dog #input: a dog #output: Woof.>Learned.", "skin it", "<load Green.vsk>Green.", "say other", "<send other>", "other", "Sent.", "quit", "Bye. <quit>");
 			MainForm player = StartPlayer(dataPath + "Commands.ckb");
 
 			Assert.Equal("Learned.", Say(player, "learn it"));
 			KnowledgeBase learned = (KnowledgeBase)new XMLToolbox(typeof(KnowledgeBase)).LoadXML(dataPath + "LearnedKnowledge.vkb");
 			Assert.Equal("Cats are nice.", ((Output)learned.GetRuleByNameOrId("pet").Outputs[0]).Text);
+			Assert.True(File.Exists(dataPath + "Outside.vkb"));
+			Assert.False(File.Exists(dataPath + "../Outside.vkb"));
 
 			Assert.Equal("Green.", Say(player, "skin it"));
 			Assert.Equal(System.Drawing.Color.FromArgb(0x33, 0x66, 0x33), player.BackColor);
@@ -249,6 +251,8 @@ namespace Verbot4Tests
 			File.Delete(prefsPath);
 			MainForm player = new MainForm(new string[0], listener);
 			player.Show();
+			System.Threading.Thread answeredOn = null;
+			output(player).TextChanged += (sender, e) => answeredOn = System.Threading.Thread.CurrentThread;
 			using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port))
 			{
 				StreamWriter writer = new StreamWriter(client.GetStream());
@@ -262,6 +266,7 @@ namespace Verbot4Tests
 				System.Threading.Thread.Sleep(20);
 			}
 			Assert.Equal("Knock knock.", output(player).Text);
+			Assert.Same(System.Threading.Thread.CurrentThread, answeredOn);
 			player.Close();
 		}
 

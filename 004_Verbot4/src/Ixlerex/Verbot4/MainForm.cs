@@ -795,16 +795,22 @@ namespace Ixlerex.Verbot4
 
 		#region method:listenThread
 		private void listenThread() {
-			while (true) {
+			while (listener != null) {
+				TcpClient client = null;
 				try {
-					TcpClient client = listener.AcceptTcpClient();
+					client = listener.AcceptTcpClient();
 					StreamReader reader = new StreamReader(client.GetStream());
 					string input = reader.ReadLine();
 					//show this window and bring it into focus.
-					WindowState = FormWindowState.Normal;
-					getReply(input.Trim());
+					Invoke((MethodInvoker)delegate {
+						WindowState = FormWindowState.Normal;
+						getReply(input.Trim());
+					});
 					client.Close();
-				} catch {};
+				} catch {
+					if (client != null)
+						client.Close();
+				};
 				Thread.Sleep(500);
 			}
 		}
@@ -895,7 +901,7 @@ namespace Ixlerex.Verbot4
 					int spacePos = embeddedOutputCommandText.IndexOf(" ");
 					int carraigeReturnPos = embeddedOutputCommandText.IndexOf("\r\n");
 
-					if ((carraigeReturnPos != -1) && (carraigeReturnPos < spacePos)) {
+					if ((carraigeReturnPos != -1) && ((spacePos == -1) || (carraigeReturnPos < spacePos))) {
 						spacePos = carraigeReturnPos;
 					}
 
@@ -1056,7 +1062,7 @@ namespace Ixlerex.Verbot4
 			
             string commandPart, argsPart;
 
-            if ((carraigeReturnPos != -1) && (carraigeReturnPos < spacePos)) {
+            if ((carraigeReturnPos != -1) && ((spacePos == -1) || (carraigeReturnPos < spacePos))) {
 				spacePos = carraigeReturnPos;
 			}
 
@@ -1196,12 +1202,16 @@ namespace Ixlerex.Verbot4
 			AgentCommand agentCommand = new AgentCommand();
 			agentCommand.Command = command;
 			agentCommand.Args = args;
-			agentCommands.Enqueue(agentCommand);
+			lock (agentCommands) {
+				agentCommands.Enqueue(agentCommand);
+			}
 		}
 
 		#region method:agentStopAll
 		private void agentStopAll() {
-			agentCommands.Clear();
+			lock (agentCommands) {
+				agentCommands.Clear();
+			}
 			if (!preferencesPopup.V4Prefs.UseIxlerexCharacter && character != null) {
 				character.StopAll(null);
 			}
@@ -1215,9 +1225,14 @@ namespace Ixlerex.Verbot4
 			while (true) {
                 Thread.Sleep(100);
 
-                if (agentCommands.Count != 0)
+                object nextCommand = null;
+                lock (agentCommands) {
+                    if (agentCommands.Count != 0)
+                        nextCommand = agentCommands.Dequeue();
+                }
+                if (nextCommand != null)
 				{
-                    AgentCommand agentCommand = (AgentCommand) agentCommands.Dequeue();
+                    AgentCommand agentCommand = (AgentCommand) nextCommand;
 
 					// make agent visible if not visible.
 					bool mustHide = false;
@@ -1242,7 +1257,7 @@ namespace Ixlerex.Verbot4
                                 while (msAgent.AudioOutput.Status != 0)
                                     System.Threading.Thread.Sleep(500);
 
-                                Close();
+                                BeginInvoke(new MethodInvoker(Close));
                                 break;
                             case "agent.pause":
                                 if (!preferencesPopup.V4Prefs.UseIxlerexCharacter && character != null)
@@ -1304,7 +1319,7 @@ namespace Ixlerex.Verbot4
                                     try
                                     {
                                         preferencesPopup.SetAgent(args);
-                                        loadAgent();
+                                        Invoke(new MethodInvoker(loadAgent));
                                     }
                                     catch { }
                                 }
@@ -1352,6 +1367,7 @@ namespace Ixlerex.Verbot4
 		#region method:addToLearningKB
 		private void addToLearningKB(LearnCommand learnCommand) 
 		{
+			learnCommand.FileName = Path.GetFileName(learnCommand.FileName.Replace('\\', '/'));
 			if (learnCommand.FileName == "") {
 				learnCommand.FileName = learningKBName;
 			}
@@ -1506,7 +1522,7 @@ namespace Ixlerex.Verbot4
 
 				switch (stArgCommand) {
 					case "file":
-						stFileName = stCommandArgs;
+						stFileName = Path.GetFileName(stCommandArgs.Replace('\\', '/'));
 						break;
 					case "name":
 						stRuleName = stCommandArgs;
@@ -1638,9 +1654,10 @@ namespace Ixlerex.Verbot4
 		private string convertRtfToText(string rtf) {
 			string sRet = "";
 			try {
-				System.Windows.Forms.RichTextBox rtbConvert = new RichTextBox();
-				rtbConvert.Rtf = rtf;
-				sRet = rtbConvert.Text;
+				using (System.Windows.Forms.RichTextBox rtbConvert = new RichTextBox()) {
+					rtbConvert.Rtf = rtf;
+					sRet = rtbConvert.Text;
+				}
 			} catch {}
 
 			return sRet;
@@ -1810,7 +1827,9 @@ namespace Ixlerex.Verbot4
 				process.StartInfo.CreateNoWindow = true;
 				process.StartInfo.UseShellExecute = true;
 				process.Start();
-			} catch {}
+			} catch (Exception e) {
+				MessageBox.Show("Could not run " + filename + ": " + e.Message, "Error");
+			}
 		}
 		#endregion
 
@@ -2283,7 +2302,7 @@ namespace Ixlerex.Verbot4
 
             if (text.Trim() != "")
             {
-                if (history.Count > maxHistorySize && maxHistorySize > 0)
+                if (history.Count >= maxHistorySize && maxHistorySize > 0)
                 {
                     history.RemoveAt(maxHistorySize - 1);
                 }
@@ -2405,6 +2424,7 @@ namespace Ixlerex.Verbot4
 		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
 			try {
 				isClosing = true;
+				ChangeClipboardChain(this.Handle, nextClipboardViewer);
 				state.SaveVars(verbotDataPath + varsFile);
 			} catch {}
 		}
