@@ -40,6 +40,10 @@ namespace Verbot4Tests
 			Assert.Contains("Errors on Compile", Dialogs.RunClosingMessageBoxes(() => call(popup, "menuItemCompile_Click", popup, EventArgs.Empty)));
 			Assert.Contains("Not Registered", Dialogs.RunClosingMessageBoxes(() => call(popup, "saveMenuItem_Click", popup, EventArgs.Empty)));
 			Assert.Equal(module.Functions.Count, ((CodeModule)new XMLToolbox(typeof(CodeModule)).LoadXML(path)).Functions.Count);
+			string broken = LibraryTests.TempFile("broken.vcm");
+			File.WriteAllText(broken, "not a module");
+			Dialogs.RunAnswering(() => popup.OpenCodeModule(broken), form => form.DialogResult = DialogResult.No);
+			Assert.EndsWith(" - Untitled", popup.Text);
 			popup.Dispose();
 		}
 
@@ -50,20 +54,43 @@ namespace Verbot4Tests
 			Rule greeting = EngineTests.MakeRule("1", "hello", "Hi!");
 			greeting.Children.Add(EngineTests.MakeRule("3", "how are you", "Fine."));
 			dest.Rules.Add(greeting);
-			dest.Rules.Add(EngineTests.MakeRule("2", "weather", "Sunny."));
+			Rule weather = EngineTests.MakeRule("2", "weather", "Sunny.");
+			weather.Children.Add(EngineTests.MakeRule("4", "rain", "Wet."));
+			dest.Rules.Add(weather);
 			KnowledgeBase source = new KnowledgeBase();
 			Rule hi = EngineTests.MakeRule("7", "Hello", "Hey there!");
 			hi.Inputs.Add(new Input { Id = "b", Text = "hey" });
 			hi.Children.Add(EngineTests.MakeRule("8", "How are you", "Good."));
 			hi.Children.Add(EngineTests.MakeRule("9", "bye", "Bye."));
 			source.Rules.Add(hi);
-			source.Rules.Add(EngineTests.MakeRule("2", "i am hungry", "Eat."));
+			Rule hungry = EngineTests.MakeRule("2", "i am hungry", "Eat.");
+			hungry.Children.Add(EngineTests.MakeRule("4", "pizza", "Yum."));
+			source.Rules.Add(hungry);
+			string path = LibraryTests.TempFile("source.vkb");
+			new XMLToolbox(typeof(KnowledgeBase)).SaveXML(source, path);
 
 			MergeKnowledgeBasesPopup popup = new MergeKnowledgeBasesPopup(dest);
 			popup.Show();
-			popup.kbSource = source;
-			call(popup, "doInit");
-			call(popup, "performKnowledgeBaseMerge");
+			((OpenFileDialog)LibraryTests.Field(popup, "mergeKBOpenFileDialog")).FileName = path;
+			System.Threading.Thread reportedOn = null;
+			Button ok = (Button)LibraryTests.Field(popup, "okButton");
+			ok.EnabledChanged += (sender, e) => reportedOn = System.Threading.Thread.CurrentThread;
+			Dialogs.RunAnswering(() => call(popup, "mergeButton_Click", popup, EventArgs.Empty), form => {
+				foreach (Control control in form.Controls)
+				{
+					if (control.Text == "Open")
+					{
+						((Button)control).PerformClick();
+					}
+				}
+			});
+			DateTime until = DateTime.Now.AddSeconds(5);
+			while (!ok.Enabled && DateTime.Now < until)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(20);
+			}
+			Assert.Same(System.Threading.Thread.CurrentThread, reportedOn);
 
 			Assert.Equal(new[] { "hello", "hey" }, Array.ConvertAll(greeting.Inputs.ToArray(), i => ((Input)i).Text));
 			Assert.Equal(2, greeting.Children.Count);
@@ -72,6 +99,7 @@ namespace Verbot4Tests
 			Rule food = (Rule)dest.Rules[2];
 			Assert.NotEqual("2", food.Id);
 			Assert.Same(food, dest.GetRule(food.Id));
+			Assert.Same(weather.Children[0], dest.GetRule("4"));
 			popup.Dispose();
 		}
 
@@ -90,9 +118,16 @@ namespace Verbot4Tests
 			Assert.False(((CheckBox)LibraryTests.Field(popup, "allowResizeCheckBox")).Checked);
 			Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((Panel)LibraryTests.Field(popup, "inputTextColorPanel")).BackColor.ToArgb());
 			Assert.True(((ComboBox)LibraryTests.Field(popup, "agentTTSModeComboBox")).Items.Count > 0);
+			Assert.False(popup.Text.EndsWith(" *"));
+			((TrackBar)LibraryTests.Field(popup, "speedTrackBar")).Value = 120;
+			Assert.EndsWith(" *", popup.Text);
+			((ComboBox)LibraryTests.Field(popup, "agentTTSModeComboBox")).Items.Clear();
 			File.Delete(path);
 			Assert.Contains("Not Registered", Dialogs.RunClosingMessageBoxes(() => call(popup, "saveMenuItem_Click", popup, EventArgs.Empty)));
 			Assert.False(File.Exists(path));
+			Assert.EndsWith(" *", popup.Text);
+			call(popup, "newSkin");
+			Assert.EndsWith(" - Untitled", popup.Text);
 			popup.Dispose();
 		}
 
@@ -122,6 +157,15 @@ namespace Verbot4Tests
 			Assert.Contains("speak be right back", spoken.ToString());
 
 			DataTable table = (DataTable)LibraryTests.Field(popup, "rpDataTable");
+			table.DefaultView.Sort = "find";
+			grid.CurrentCell = new DataGridCell(2, 0);
+			spoken = new StringWriter();
+			Console.SetOut(spoken);
+			call(popup, "speakButton_Click", popup, EventArgs.Empty);
+			grid.CurrentCell = new DataGridCell(3, 0);
+			call(popup, "speakButton_Click", popup, EventArgs.Empty);
+			Console.SetOut(console);
+			Assert.StartsWith("speak ha ha", spoken.ToString().Substring(spoken.ToString().IndexOf("speak")));
 			table.Rows.Add(table.NewRow());
 			call(popup, "saveDataGrid");
 			ReplacementProfile copied = (ReplacementProfile)LibraryTests.Field(popup, "replacementProfile");
@@ -133,7 +177,7 @@ namespace Verbot4Tests
 			grid.Focus();
 			call(popup, "rpDataGrid_Leave", popup, EventArgs.Empty);
 			Dialogs.RunAnswering(() => call(popup, "deleteRowButton_Click", popup, EventArgs.Empty), form => form.DialogResult = DialogResult.Yes);
-			Assert.Equal(new object[] { rows - 1, "lol", "", inputRows }, new object[] { table.Rows.Count, table.Rows[0][0], table.Rows[1][0].ToString(), inputTable.Rows.Count });
+			Assert.Equal(new object[] { rows - 1, "brb", "", inputRows }, new object[] { table.Rows.Count, table.Rows[0][0], table.Rows[1][0].ToString(), inputTable.Rows.Count });
 			popup.Dispose();
 		}
 	}

@@ -817,6 +817,9 @@ private System.Windows.Forms.MenuItem menuItemShowCode;
                 cmName = "Untitled";
 
                 refreshFunctionList();
+
+                refreshFormDetails();
+                refreshModuleName();
             }
         }
 
@@ -838,11 +841,13 @@ private System.Windows.Forms.MenuItem menuItemShowCode;
                 saveFileDialog.FileName = stFilePath;
 
                 codeModule = (CodeModule)xmlToolbox.LoadXML(stFilePath);
-                // If loading fails, the load error handler has already shown a message. An empty
-                // module replaces the null, so later code always has a module to work on.
+                // If loading fails, the load error handler has already shown a message. An empty,
+                // untitled module replaces the null, so later code always has a module to work on
+                // and Save asks for a file instead of overwriting the one that failed to load.
                 if (codeModule == null)
                 {
                     codeModule = new CodeModule();
+                    stFilePath = "Untitled";
                 }
 
                 cmName = stFilePath;
@@ -1000,6 +1005,7 @@ private System.Windows.Forms.MenuItem menuItemShowCode;
                 li.FunctionObject.Code = stNewCode;
 
                 setChanged();
+                bFunctionChanged = false;
             }
         }
 

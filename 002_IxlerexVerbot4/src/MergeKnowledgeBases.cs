@@ -16,7 +16,7 @@ namespace Ixlerex.Verbot4
 	public class MergeKnowledgeBasesPopup : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Lets the worker thread hand refreshRules to the UI thread through Invoke.
+		/// Lets performKnowledgeBaseMerge call refreshRules through the tree's Invoke.
 		/// </summary>
 		private delegate void refreshRulesTree();
 
@@ -379,7 +379,8 @@ namespace Ixlerex.Verbot4
 		#endregion
 		#region KnowledgeBase Merge process
 		/// <summary>
-		/// Runs on a worker thread. Each source rule is merged into every top-level destination
+		/// Runs on the UI thread, handed there by the worker thread that the merge button starts,
+		/// since it fills the controls. Each source rule is merged into every top-level destination
 		/// rule that shares an input; unmatched ones become new rules.
 		/// </summary>
 		private void performKnowledgeBaseMerge()
@@ -397,8 +398,8 @@ namespace Ixlerex.Verbot4
 				for(int k=0;k<kbDest.Rules.Count;k++) // each rule in dest
 				{
 					Rule destR=(Rule)kbDest.Rules[k];
-					// Destination ids are recorded only as they are visited, and
-					// ensureUniqueRuleId checks against this list.
+					// Destination ids are recorded as they are visited; ensureUniqueRuleId
+					// checks against this list and against every rule of kbDest.
 					usedRuleIdList.Add(destR.Id);
 					if(mergeRules(destR,srcR))
 					{
@@ -502,18 +503,23 @@ namespace Ixlerex.Verbot4
 			return foundDup;
 		}
 		/// <summary>
-		/// Regenerates the id until it is unused, then records it so no later rule can take it.
+		/// Regenerates the id until neither a recorded nor a destination rule uses it, then records
+		/// it so no later rule can take it; the rule's children are treated the same way.
 		/// </summary>
 		private void ensureUniqueRuleId(Rule rNew)
 		{
 			
-			while(usedRuleIdList.Contains(rNew.Id))
+			while(usedRuleIdList.Contains(rNew.Id) || kbDest.GetRule(rNew.Id)!=null)
 			{
 				infoRichTextBox.SelectionColor=Color.OrangeRed;
 				infoRichTextBox.SelectedText="A Duplicate Rule ID was found and regenerated in the: '"+rNew.Name+"' rule.\r\n";	
 				rNew.Id=this.kbDest.GetNewRuleId();
 			}
 			usedRuleIdList.Add(rNew.Id);
+			foreach(Rule child in rNew.Children)
+			{
+				ensureUniqueRuleId(child);
+			}
 		}
 		/// <summary>
 		/// Keeps the first input of each text, ignoring case, and drops later ones; j-- rechecks
@@ -600,7 +606,7 @@ namespace Ixlerex.Verbot4
 				{
 					// Resets the tree and id list on the UI thread before the worker starts.
 					doInit();
-					System.Threading.Thread myThread=new System.Threading.Thread( new ThreadStart(performKnowledgeBaseMerge));
+					System.Threading.Thread myThread=new System.Threading.Thread( new ThreadStart(delegate { this.Invoke(new ThreadStart(performKnowledgeBaseMerge)); }));
 					// A background thread does not keep the process alive after the window closes.
 					myThread.IsBackground=true;
 					myThread.Start();

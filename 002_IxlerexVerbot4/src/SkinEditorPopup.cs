@@ -844,6 +844,7 @@ namespace Ixlerex.Verbot4
 			this.agentTTSModeComboBox.Name = "agentTTSModeComboBox";
 			this.agentTTSModeComboBox.Size = new System.Drawing.Size(392, 21);
 			this.agentTTSModeComboBox.TabIndex = 29;
+			this.agentTTSModeComboBox.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
 			// 
 			// agentTTSModeLabel
 			// 
@@ -1043,6 +1044,7 @@ namespace Ixlerex.Verbot4
 			this.comboBoxIxlerexCharacterVoices.Name = "comboBoxIxlerexCharacterVoices";
 			this.comboBoxIxlerexCharacterVoices.Size = new System.Drawing.Size(264, 21);
 			this.comboBoxIxlerexCharacterVoices.TabIndex = 38;
+			this.comboBoxIxlerexCharacterVoices.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
 			// 
 			// labelIxlerexCharacterVoiceMode
 			// 
@@ -1059,6 +1061,7 @@ namespace Ixlerex.Verbot4
 			this.comboBoxIxlerexCharacters.Name = "comboBoxIxlerexCharacters";
 			this.comboBoxIxlerexCharacters.Size = new System.Drawing.Size(264, 21);
 			this.comboBoxIxlerexCharacters.TabIndex = 36;
+			this.comboBoxIxlerexCharacters.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
 			// 
 			// labelCharacter
 			// 
@@ -1143,6 +1146,8 @@ namespace Ixlerex.Verbot4
 			{
 				verbot4Skin.AgentFileName = agentComboBox.SelectedItem.ToString();
 			}
+			// With no TTS mode listed, the skin keeps its previous AgentTTSMode.
+			if (agentTTSModeComboBox.SelectedItem != null)
 				verbot4Skin.AgentTTSMode = ((TTSModeItem)agentTTSModeComboBox.SelectedItem).Id;
 				verbot4Skin.AgentSpeed = speedTrackBar.Value;
 				verbot4Skin.AgentPitch = pitchTrackBar.Value;
@@ -1196,10 +1201,14 @@ namespace Ixlerex.Verbot4
 		{
 			saveSkinData();
 			// saveSkinData may rewrite a size box to "0", which marks the skin changed. Clearing
-			// the flag after it leaves the saved skin unmarked and removes the star.
+			// the flag after it leaves the saved skin unmarked and removes the star; a skin that
+			// was not written stays marked.
 			setChanged(false);
 
-			regCodeToolbox.SaveXMLWithRegCodeCheck(verbot4Skin, stPath);
+			if (!regCodeToolbox.SaveXMLWithRegCodeCheck(verbot4Skin, stPath))
+			{
+				setChanged(true);
+			}
 		}
 
 		/// <summary>
@@ -1252,6 +1261,7 @@ namespace Ixlerex.Verbot4
 		private void newSkin()
 		{
 			verbot4Skin = new Verbot4Skin();
+			skinName = "Untitled";
 			refreshForm();
 			refreshSkinComponents();
 		}
@@ -1752,6 +1762,11 @@ namespace Ixlerex.Verbot4
 			setChanged();
 		}
 
+		private void avatarComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			setChanged();
+		}
+
 		private void windowHeightTextBox_TextChanged(object sender, System.EventArgs e)
 		{
 			setChanged();
@@ -1806,12 +1821,14 @@ namespace Ixlerex.Verbot4
 		{
 			sliderToolTip.SetToolTip(this.speedTrackBar, "" + speedTrackBar.Value);
 			this.speedTextBox.Text = "" + speedTrackBar.Value;
+			setChanged();
 		}
 
 		private void pitchTrackBar_ValueChanged(object sender, System.EventArgs e)
 		{
 			sliderToolTip.SetToolTip(this.pitchTrackBar, "" + pitchTrackBar.Value);
 			this.pitchTextBox.Text = "" + pitchTrackBar.Value;
+			setChanged();
 		}
 
 		private void defaultSpeedAndPitchbutton_Click(object sender, System.EventArgs e)
@@ -1832,12 +1849,14 @@ namespace Ixlerex.Verbot4
 			// button's state as UseIxlerexCharacter.
 			this.radioButtonMicrosoftAgents.Checked = false;
 			this.tabControlAvatars.SelectedTab = this.tabPageIxlerexCharacters;
+			setChanged();
 		}
 
 		private void radioButtonMicrosoftAgents_Click(object sender, System.EventArgs e)
 		{
 			this.radioButtonIxlerexCharacters.Checked = false;
 			this.tabControlAvatars.SelectedTab = this.tabPageMSAgents;
+			setChanged();
 		}
 
 		private void refreshAvailableCharacters()

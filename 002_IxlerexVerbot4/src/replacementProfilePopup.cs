@@ -820,9 +820,10 @@ namespace Ixlerex.Verbot4 {
 			character.Show(true); 
 			String stSpeak = ""; 
 			if (rpDataTable.Rows.Count > 0) { 
-				// The grid's current row number is used directly as the DataTable row index.
-				if (rpDataTable.Rows[rpDataGrid.CurrentCell.RowNumber] != null) { 
-					stSpeak = rpDataTable.Rows[rpDataGrid.CurrentCell.RowNumber]["agent"].ToString(); 
+				// The grid shows the table's default view, so its row number indexes that view; the
+				// new-row placeholder lies past its end.
+				if (rpDataGrid.CurrentCell.RowNumber < rpDataTable.DefaultView.Count) { 
+					stSpeak = rpDataTable.DefaultView[rpDataGrid.CurrentCell.RowNumber]["agent"].ToString(); 
 				} 
 			} 
  
@@ -848,33 +849,33 @@ namespace Ixlerex.Verbot4 {
 			// been entered, neither branch runs and nothing is deleted.
 			if (rpDataGrid == controlLastFocused) { 
 				if (rpDataTable.Rows.Count > 0) { 
-					if (rpDataTable.Rows[rpDataGrid.CurrentRowIndex] != null) { 
+					if (rpDataGrid.CurrentRowIndex < rpDataTable.DefaultView.Count) { 
 						String rowInfo = ""; 
-						rowInfo = "Text to find: " + rpDataTable.Rows[rpDataGrid.CurrentCell.RowNumber][0] 
-							+ "\r\n" + "Text for Agent: " + rpDataTable.Rows[rpDataGrid.CurrentCell.RowNumber][1] 
-							+ "\r\n" + "Text for Output: " + rpDataTable.Rows[rpDataGrid.CurrentCell.RowNumber][2]; 
+						rowInfo = "Text to find: " + rpDataTable.DefaultView[rpDataGrid.CurrentCell.RowNumber][0] 
+							+ "\r\n" + "Text for Agent: " + rpDataTable.DefaultView[rpDataGrid.CurrentCell.RowNumber][1] 
+							+ "\r\n" + "Text for Output: " + rpDataTable.DefaultView[rpDataGrid.CurrentCell.RowNumber][2]; 
 						// RowNumber is zero-based, so one is added for the number shown to the
 						// user.
 						if (MessageBox.Show(this, "Are you sure you want to delete row: " + (rpDataGrid.CurrentCell.RowNumber + 1) + "?" 
 							+ "\r\n" + "Row Info:" + "\r\n" + rowInfo, 
 							"Delete Row?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) 
 							== DialogResult.Yes) { 
-							rpDataTable.Rows.RemoveAt(rpDataGrid.CurrentCell.RowNumber); 
+							rpDataTable.Rows.Remove(rpDataTable.DefaultView[rpDataGrid.CurrentCell.RowNumber].Row); 
 						} 
 					} 
 				} 
 			} 
 			if (inputRPDataGrid == controlLastFocused) { 
 				if (inputRPDataTable.Rows.Count > 0) { 
-					if (inputRPDataTable.Rows[inputRPDataGrid.CurrentRowIndex] != null) { 
+					if (inputRPDataGrid.CurrentRowIndex < inputRPDataTable.DefaultView.Count) { 
 						String rowInfo = ""; 
-						rowInfo = "Text to find: " + inputRPDataTable.Rows[inputRPDataGrid.CurrentCell.RowNumber][0] 
-							+ "\r\n" + "Text to Input: " + inputRPDataTable.Rows[inputRPDataGrid.CurrentCell.RowNumber][1] ; 
+						rowInfo = "Text to find: " + inputRPDataTable.DefaultView[inputRPDataGrid.CurrentCell.RowNumber][0] 
+							+ "\r\n" + "Text to Input: " + inputRPDataTable.DefaultView[inputRPDataGrid.CurrentCell.RowNumber][1] ; 
 						if (MessageBox.Show(this, "Are you sure you want to delete row: " + (inputRPDataGrid.CurrentCell.RowNumber + 1) + "?" 
 							+ "\r\n" + "Row Info:" + "\r\n" + rowInfo, 
 							"Delete Row?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) 
 							== DialogResult.Yes) { 
-							inputRPDataTable.Rows.RemoveAt(inputRPDataGrid.CurrentCell.RowNumber); 
+							inputRPDataTable.Rows.Remove(inputRPDataTable.DefaultView[inputRPDataGrid.CurrentCell.RowNumber].Row); 
 						} 
 					} 
 				} 
