@@ -63,7 +63,7 @@ namespace JalriRex
 
 		CharacterState characterState;
 
-		System.Collections.Queue animationQueue = new System.Collections.Queue();
+		System.Collections.Queue animationQueue = System.Collections.Queue.Synchronized(new System.Collections.Queue());
 		Bitmap animationUnderlayBitmap;
 		string faceCurrentBasePath = "";
 		Bitmap bitmapToShow;
@@ -118,6 +118,8 @@ namespace JalriRex
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			// Ends the animation thread's loop.
+			AnimationEnabled = false;
 			if( disposing )
 			{
 				if(components != null)
@@ -355,8 +357,9 @@ namespace JalriRex
 
 					iCurrentVisemeIndex = 0;
 
-					// Clears both the Speaking and Animating bits, not only Animating.
-					characterState = CharacterState.Default;
+					// Clears only the Animating bit; speech that goes on keeps Speaking until its
+					// end-of-stream handler clears it.
+					characterState = characterState & CharacterState.Speaking;
 
 					// An empty name selects the "Default" viseme group.
 					SetVisemeGroup("");
@@ -428,7 +431,7 @@ namespace JalriRex
 				if(g != null)
 				{
 					g.Transform = new System.Drawing.Drawing2D.Matrix();
-					g.Clip = new Region(Bounds);
+					g.Clip = new Region(ClientRectangle);
 					RectangleF ourClipBounds = g.ClipBounds;
 					if(iCurrentVisemeIndex >= 0)
 					{
@@ -484,6 +487,7 @@ namespace JalriRex
 					{
 						Graphics offscreenGraphics = CreateGraphics();
 						graphicsDoubleBuffer.Render(offscreenGraphics);
+						offscreenGraphics.Dispose();
 					}
 				}
 			}
@@ -647,6 +651,7 @@ namespace JalriRex
 			// cause flicker, but shouldn't occur too often
 			// to avoid corruption
 			recreateDoubleBuffer();
+			base.OnResize(e);
 		}
 
 		public IxlerexCharacterStudioLibrary.Character CharacterCurrent

@@ -207,6 +207,8 @@ namespace JalriRex
 				}
 				catch (Exception exp)
 				{
+					// Nothing is spoken, so no end of stream will clear the flag.
+					canvas.SetSpeaking(false);
 					MessageBox.Show(exp.ToString());
 				}
 			} 
