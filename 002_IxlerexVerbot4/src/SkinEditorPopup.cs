@@ -844,7 +844,7 @@ namespace Ixlerex.Verbot4
 			this.agentTTSModeComboBox.Name = "agentTTSModeComboBox";
 			this.agentTTSModeComboBox.Size = new System.Drawing.Size(392, 21);
 			this.agentTTSModeComboBox.TabIndex = 29;
-			this.agentTTSModeComboBox.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
+			this.agentTTSModeComboBox.SelectedIndexChanged += new System.EventHandler(this.languageComboBox_SelectedIndexChanged);
 			// 
 			// agentTTSModeLabel
 			// 
@@ -1044,7 +1044,7 @@ namespace Ixlerex.Verbot4
 			this.comboBoxIxlerexCharacterVoices.Name = "comboBoxIxlerexCharacterVoices";
 			this.comboBoxIxlerexCharacterVoices.Size = new System.Drawing.Size(264, 21);
 			this.comboBoxIxlerexCharacterVoices.TabIndex = 38;
-			this.comboBoxIxlerexCharacterVoices.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
+			this.comboBoxIxlerexCharacterVoices.SelectedIndexChanged += new System.EventHandler(this.languageComboBox_SelectedIndexChanged);
 			// 
 			// labelIxlerexCharacterVoiceMode
 			// 
@@ -1061,7 +1061,7 @@ namespace Ixlerex.Verbot4
 			this.comboBoxIxlerexCharacters.Name = "comboBoxIxlerexCharacters";
 			this.comboBoxIxlerexCharacters.Size = new System.Drawing.Size(264, 21);
 			this.comboBoxIxlerexCharacters.TabIndex = 36;
-			this.comboBoxIxlerexCharacters.SelectedIndexChanged += new System.EventHandler(this.avatarComboBox_SelectedIndexChanged);
+			this.comboBoxIxlerexCharacters.SelectedIndexChanged += new System.EventHandler(this.languageComboBox_SelectedIndexChanged);
 			// 
 			// labelCharacter
 			// 
@@ -1758,11 +1758,6 @@ namespace Ixlerex.Verbot4
 		}
 
 		private void languageComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
-		{
-			setChanged();
-		}
-
-		private void avatarComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			setChanged();
 		}
