@@ -12,7 +12,7 @@ namespace Verbot4Tests
 		private static IxlerexCharacterControl loadShippedFace()
 		{
 			IxlerexCharacterControl control = new IxlerexCharacterControl();
-			control.LoadFaceXML(LibraryTests.RepoPath("004_Verbot4/Verbot4/IxlerexCharacters/Plain.ccs"));
+			control.LoadFaceXML(LibraryTests.RepoPath("Verbot4/Verbot4/IxlerexCharacters/Plain.ccs"));
 			return control;
 		}
 

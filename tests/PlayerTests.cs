@@ -21,7 +21,7 @@ namespace Verbot4Tests
 		/// </summary>
 		public static MainForm StartPlayer(params string[] args)
 		{
-			copy(LibraryTests.RepoPath("004_Verbot4/Verbot4"), dataPath);
+			copy(LibraryTests.RepoPath("Verbot4/Verbot4"), dataPath);
 			File.Delete(prefsPath);
 			File.Delete(dataPath + "v4vars.dat");
 			MainForm player = new MainForm(args, null);
@@ -145,7 +145,7 @@ namespace Verbot4Tests
 		public void UnregisteredPlayerRefusesVkbAndLogsNothing()
 		{
 			File.WriteAllText(dataPath + "Plain.vkb", "<KnowledgeBase />");
-			MainForm player = StartPlayer(dataPath + "Plain.vkb", LibraryTests.RepoPath("004_Verbot4/Verbot4/Sample.ckb"));
+			MainForm player = StartPlayer(dataPath + "Plain.vkb", LibraryTests.RepoPath("Verbot4/Verbot4/Sample.ckb"));
 			foreach (KnowledgeBaseItem item in preferences(player).V4Prefs.KnowledgeBases)
 			{
 				Assert.NotEqual("Plain.vkb", item.Filename);
@@ -247,7 +247,7 @@ namespace Verbot4Tests
 		{
 			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			listener.Start();
-			copy(LibraryTests.RepoPath("004_Verbot4/Verbot4"), dataPath);
+			copy(LibraryTests.RepoPath("Verbot4/Verbot4"), dataPath);
 			File.Delete(prefsPath);
 			MainForm player = new MainForm(new string[0], listener);
 			player.Show();
