@@ -1425,7 +1425,6 @@ namespace Ixlerex.Verbot4
 				// unloaded at the end, so each refresh starts with the key free.
 				this.msAgent.Characters.Load(key, agentPath);
 				string ttsModeSelected = msAgent.Characters[key].TTSModeID;
-				AgentObjects.IAgentCtlCharacter agent = this.msAgent.Characters[key];
 
 				this.agentTTSModeComboBox.Items.Clear();
 				// Index 0 is always "Default" with an empty id. It is also what gets selected when
@@ -1543,7 +1542,7 @@ namespace Ixlerex.Verbot4
 				else
 				{
 					// The middle for pitch is (50 + 400) / 2 = 225.
-					this.pitchTrackBar.Value = (int)((pitchTrackBar.Minimum + pitchTrackBar.Maximum) / 2);
+					this.pitchTrackBar.Value = (pitchTrackBar.Minimum + pitchTrackBar.Maximum) / 2;
 				}
 
 				// clean up

@@ -243,17 +243,17 @@ namespace JalriRex
 		/// </summary>
 		private string PeekWaitIfNecessaryAndDequeue()
 		{
-			string addName = animationQueue.Peek().ToString();
+			string animationName = animationQueue.Peek().ToString();
 
-			AnimationFrameImageList addNameResult = (AnimationFrameImageList) faceAnimationIndex[addName];
-			if (addNameResult != null)
+			AnimationFrameImageList animationFrameImageList = (AnimationFrameImageList) faceAnimationIndex[animationName];
+			if (animationFrameImageList != null)
 			{
-				bCurrentAnimationAllowsSpeak = addNameResult.BaseAnimationObject.EnableFrameSpeaking;
+				bCurrentAnimationAllowsSpeak = animationFrameImageList.BaseAnimationObject.EnableFrameSpeaking;
 				if (!bCurrentAnimationAllowsSpeak)
 				{
 					if (IsSpeaking())
 					{
-						sendDebugInfo("Animation " + addName + " in Queue Doesn't Allow Speach. Waiting.");
+						sendDebugInfo("Animation " + animationName + " in Queue Doesn't Allow Speach. Waiting.");
 					}
 					// Polls every 100 ms until the owning control's end-of-stream handler clears
 					// Speaking. Names with no loaded animation skip the wait.
@@ -507,8 +507,8 @@ namespace JalriRex
 			// position relative to the form.
 			while (curControl != control.FindForm())
 			{
-				xLocation += (int) curControl.Location.X;
-				yLocation += (int) curControl.Location.Y;
+				xLocation += curControl.Location.X;
+				yLocation += curControl.Location.Y;
 				curControl = curControl.Parent;
 			}
 			return new Rectangle(xLocation, yLocation, control.Bounds.Width, control.Bounds.Height);

@@ -705,7 +705,7 @@ namespace Ixlerex.Verbot4
 
 		#endregion
 
-		#region method:main2
+		#region method:printUsageHelp
 		private static bool printUsageHelp(string[] args)
 		{
             foreach (var arg in args)
@@ -2235,12 +2235,12 @@ namespace Ixlerex.Verbot4
 
             var inputFont = new System.Drawing.Font(
 	            verbot4Skin.InputFont.FontName, verbot4Skin.InputFont.FontSize,
-	            (System.Drawing.FontStyle) verbot4Skin.InputFont.FontStyle
+	            verbot4Skin.InputFont.FontStyle
             );
 
             var outputFont = new System.Drawing.Font(
 	            verbot4Skin.OutputFont.FontName, verbot4Skin.OutputFont.FontSize,
-	            (System.Drawing.FontStyle) verbot4Skin.OutputFont.FontStyle
+	            verbot4Skin.OutputFont.FontStyle
             );
 
             inputTextBox.Font = inputFont;
@@ -2403,8 +2403,8 @@ namespace Ixlerex.Verbot4
 					progressBarPopup.Hide();
 				}
 
-				double k = (double)completed;
-				double n = (double)total;
+				double k = completed;
+				double n = total;
 				int percentage = (int)((k/n) * 100);
 
 				progressBarPopup.KBProgressBar.Value = percentage;

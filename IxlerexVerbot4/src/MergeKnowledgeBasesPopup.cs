@@ -468,7 +468,7 @@ namespace Ixlerex.Verbot4
 					// Children are compared only when the parents matched.
 					for(int i=0;i<rSource.Children.Count;i++)
 					{
-						bool dupLoopDup=false;
+						bool foundChildDup=false;
 						Rule subSrc=(Rule)rSource.Children[i];
 						// for each child rule
 						for(int j=0;j< rDest.Children.Count;j++ )
@@ -478,11 +478,11 @@ namespace Ixlerex.Verbot4
 							// compare the child in the destination rule
 							if(mergeRules(destRule,subSrc))
 							{
-								dupLoopDup=true;
+								foundChildDup=true;
 							}
 						}
 						// this rule was not found to be identicaly merged
-						if(!dupLoopDup)
+						if(!foundChildDup)
 						{ //new rule
 							ensureUniqueRuleId(subSrc);
 							MergedRuleNode destPositionNode=getMergedRuleNode(rDest.Id);

@@ -21,8 +21,8 @@ namespace Ixlerex.Verbot4 {
 		private System.Windows.Forms.MenuItem saveAsMenuItem;
 		private System.Windows.Forms.OpenFileDialog openFileDialog;
 		private System.Windows.Forms.SaveFileDialog saveFileDialog;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem separatorMenuItem1;
+		private System.Windows.Forms.MenuItem separatorMenuItem2;
 		private System.Windows.Forms.MenuItem closeMenuItem;
 		private System.Windows.Forms.Panel toolboxButtonPanel;
 		private System.Windows.Forms.Button newButton;
@@ -67,7 +67,7 @@ namespace Ixlerex.Verbot4 {
 		String inputColumnLabel = "Input Text for Engine"; 
 
 		DataTable rpDataTable; 
-		DataGridTableStyle ts1; 
+		DataGridTableStyle rpTableStyle; 
 		DataGridColumnStyle csFind;
 		DataGridColumnStyle csAgent;
 		DataGridColumnStyle csOutput;
@@ -76,7 +76,7 @@ namespace Ixlerex.Verbot4 {
 		DataColumn outputColumn;
 
 		DataTable inputRPDataTable; 
-		DataGridTableStyle ts2; 
+		DataGridTableStyle inputRPTableStyle; 
 		DataGridColumnStyle csInputFind; 
 		DataGridColumnStyle csInput; 
 		DataColumn inputFindColumn; 
@@ -160,10 +160,10 @@ namespace Ixlerex.Verbot4 {
 			this.fileMenuItem = new System.Windows.Forms.MenuItem();
 			this.newMenuItem = new System.Windows.Forms.MenuItem();
 			this.openMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.separatorMenuItem1 = new System.Windows.Forms.MenuItem();
 			this.saveMenuItem = new System.Windows.Forms.MenuItem();
 			this.saveAsMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.separatorMenuItem2 = new System.Windows.Forms.MenuItem();
 			this.closeMenuItem = new System.Windows.Forms.MenuItem();
 			this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
 			this.saveFileDialog = new System.Windows.Forms.SaveFileDialog();
@@ -202,10 +202,10 @@ namespace Ixlerex.Verbot4 {
 			this.fileMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						 this.newMenuItem,
 																						 this.openMenuItem,
-																						 this.menuItem1,
+																						 this.separatorMenuItem1,
 																						 this.saveMenuItem,
 																						 this.saveAsMenuItem,
-																						 this.menuItem2,
+																						 this.separatorMenuItem2,
 																						 this.closeMenuItem});
 			this.fileMenuItem.Text = "File";
 			// 
@@ -221,10 +221,10 @@ namespace Ixlerex.Verbot4 {
 			this.openMenuItem.Text = "Open";
 			this.openMenuItem.Click += new System.EventHandler(this.openMenuItem_Click);
 			// 
-			// menuItem1
+			// separatorMenuItem1
 			// 
-			this.menuItem1.Index = 2;
-			this.menuItem1.Text = "-";
+			this.separatorMenuItem1.Index = 2;
+			this.separatorMenuItem1.Text = "-";
 			// 
 			// saveMenuItem
 			// 
@@ -238,10 +238,10 @@ namespace Ixlerex.Verbot4 {
 			this.saveAsMenuItem.Text = "Save As...";
 			this.saveAsMenuItem.Click += new System.EventHandler(this.saveAsMenuItem_Click);
 			// 
-			// menuItem2
+			// separatorMenuItem2
 			// 
-			this.menuItem2.Index = 5;
-			this.menuItem2.Text = "-";
+			this.separatorMenuItem2.Index = 5;
+			this.separatorMenuItem2.Text = "-";
 			// 
 			// closeMenuItem
 			// 
@@ -483,31 +483,31 @@ namespace Ixlerex.Verbot4 {
 			rpDataGrid.DataSource = rpDataTable;
 			
 			// setup the tablestyle
-			ts1 = new DataGridTableStyle();
+			rpTableStyle = new DataGridTableStyle();
 			// The style applies only while MappingName equals the DataTable name. Each column
 			// style's MappingName must likewise equal a column name ("find", "agent", "output").
 			// speakButton_Click also reads the "agent" column by name.
-			ts1.MappingName = tableName;
-			ts1.AlternatingBackColor = Color.LightGray;
+			rpTableStyle.MappingName = tableName;
+			rpTableStyle.AlternatingBackColor = Color.LightGray;
 			
 			// create the find column style
 			csFind = new DataGridTextBoxColumn();
 			csFind.MappingName = "find";
 			csFind.HeaderText = findColumnLabel;
-			ts1.GridColumnStyles.Add(csFind);
+			rpTableStyle.GridColumnStyles.Add(csFind);
 			
 			// create the agent column style
 			csAgent = new DataGridTextBoxColumn();
 			csAgent.MappingName = "agent";
 			csAgent.HeaderText = agentColumnLabel;
-			ts1.GridColumnStyles.Add(csAgent);
+			rpTableStyle.GridColumnStyles.Add(csAgent);
 			
 			// create the output column style
 			csOutput = new DataGridTextBoxColumn();
 			csOutput.MappingName = "output";
 			csOutput.HeaderText = outputColumnLabel;
-			ts1.GridColumnStyles.Add(csOutput);
-			rpDataGrid.TableStyles.Add(ts1);
+			rpTableStyle.GridColumnStyles.Add(csOutput);
+			rpDataGrid.TableStyles.Add(rpTableStyle);
 
 			// datatable/datagrid #2
 			inputRPDataTable = new DataTable(inputTableName); 
@@ -521,23 +521,23 @@ namespace Ixlerex.Verbot4 {
 			inputRPDataGrid.DataSource = inputRPDataTable; 
 
 			// setup the tablestyle 
-			ts2 = new DataGridTableStyle(); 
+			inputRPTableStyle = new DataGridTableStyle(); 
 			// Must match inputTableName for this style to be used by inputRPDataGrid.
-			ts2.MappingName = inputTableName; 
-			ts2.AlternatingBackColor = Color.LightGray; 
+			inputRPTableStyle.MappingName = inputTableName; 
+			inputRPTableStyle.AlternatingBackColor = Color.LightGray; 
  
 			// create the find column style 
 			csInputFind = new DataGridTextBoxColumn(); 
 			csInputFind.MappingName = "inputfind"; 
 			csInputFind.HeaderText = inputFindColumnLabel; 
-			ts2.GridColumnStyles.Add(csInputFind); 
+			inputRPTableStyle.GridColumnStyles.Add(csInputFind); 
  
 			// create the input column style 
 			csInput = new DataGridTextBoxColumn(); 
 			csInput.MappingName = "input"; 
 			csInput.HeaderText = inputColumnLabel; 
-			ts2.GridColumnStyles.Add(csInput); 
-			inputRPDataGrid.TableStyles.Add(ts2); 
+			inputRPTableStyle.GridColumnStyles.Add(csInput); 
+			inputRPDataGrid.TableStyles.Add(inputRPTableStyle); 
 		} 
 		#endregion 
  
@@ -710,11 +710,11 @@ namespace Ixlerex.Verbot4 {
 			// Splits the width left after the row header and a 4-pixel margin evenly between
 			// columns. For width 346 and RowHeaderWidth 35, each of three columns gets
 			// (346-35-4)/3 = 102 and each of two gets 153.
-			int colAllowedWidth = ( rpDataGrid.Width - ts1.RowHeaderWidth - 4 ) / 3; 
+			int colAllowedWidth = ( rpDataGrid.Width - rpTableStyle.RowHeaderWidth - 4 ) / 3; 
 			csFind.Width = colAllowedWidth; 
 			csAgent.Width = colAllowedWidth; 
 			csOutput.Width = colAllowedWidth; 
-			int inputColAllowedWidth = ( inputRPDataGrid.Width - ts2.RowHeaderWidth - 4 ) / 2; 
+			int inputColAllowedWidth = ( inputRPDataGrid.Width - inputRPTableStyle.RowHeaderWidth - 4 ) / 2; 
 			csInputFind.Width = inputColAllowedWidth; 
 			csInput.Width = inputColAllowedWidth; 
 		} 
