@@ -505,7 +505,7 @@ namespace JalriRex
 			int yLocation = 0;
 			// Adds each control's location up the parent chain, stopping before the form, giving a
 			// position relative to the form.
-			while (curControl != control.FindForm())
+			while (curControl != form)
 			{
 				xLocation += curControl.Location.X;
 				yLocation += curControl.Location.Y;
